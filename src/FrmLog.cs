@@ -5,7 +5,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 	using DRAVEVIO.Robotics.Paint;
     using DRAVEVIO.Robotics.Paint.TPU.Controls;
     using DRAVEVIO.Robotics.Paint.TPU.Hardware;
-    using DRAVEVIO.Robotics.Paint.Log2;
 
 
 	public partial class FrmLog : Form, ITpuStartup {

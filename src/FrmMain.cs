@@ -25,6 +25,7 @@ using DRAVEVIO.Robotics.Paint.Drawing;
 
 namespace DRAVEVIO.Robotics.Paint.TPU
 {
+    using Log = DRAVEVIO.Robotics.Paint.Logging.Log;
 
     public class FrmMain : System.Windows.Forms.Form,
                            DRAVEVIO.Robotics.Paint.TPU.ITpuApplication,

@@ -48,15 +48,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             try
             {
                 frmMain = new FrmMain();
+                m_iTpuApplication = frmMain;
                 Application.Run(frmMain);
             }
             catch (Exception ex)
             {
                 Log.Exception(ex);
             }
-            // This is set only after Application.Run returns, so an unhandled exception raised
-            // while the form is running sees a null application and skips the log dump.
-            m_iTpuApplication = frmMain;
 
             // Capture the log as a file to persistent storage
             if (m_iTpuApplication != null)
