@@ -231,9 +231,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 
         private void _LogWindow()
         {
-            m_frmLog = new FrmLog();
-            m_frmLog.TpuApplication = this;
-            Application.Run(m_frmLog);
+            // The handle is created before the window is published: Trace posts with BeginInvoke.
+            FrmLog frmLog = new FrmLog();
+            IntPtr p = frmLog.Handle;
+            frmLog.TpuApplication = this;
+            m_frmLog = frmLog;
+            Application.Run(frmLog);
         }
 
         /// <summary>

@@ -148,11 +148,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Hardware.PxTPU
         }
 
         /// <summary>
-        /// Resets the panel: the process ends.
+        /// Resets the panel: the process is killed at once, as the reset cuts it off.
         /// </summary>
         public void Reset()
         {
-            Environment.Exit(1);
+            System.Diagnostics.Process.GetCurrentProcess().Kill();
         }
     }
 
