@@ -16,6 +16,7 @@ namespace TPU.Tests
     {
         public readonly List<string> Calls = new List<string>();
         public XmlNode Node;
+        public bool CanClose = true;
 
         public TestScreen()
         {
@@ -51,9 +52,19 @@ namespace TPU.Tests
             Calls.Add("deactivate");
         }
 
+        public override bool TpuCanCloseWindow()
+        {
+            return CanClose;
+        }
+
         public void ShowInternal(TpuWindowBase window)
         {
             ShowInternalWindow(window);
+        }
+
+        public void ChangeImage(System.Drawing.Image image)
+        {
+            SetImage(image);
         }
     }
 
@@ -70,6 +81,16 @@ namespace TPU.Tests
         public override bool Initialize(ITpuApplication application, XmlNode node)
         {
             return false;
+        }
+    }
+
+    public class MenuUas : IMenuUas
+    {
+        public bool Grant;
+
+        public bool IsGranted(TpuShortcutBar.TpuShortcut shortcut)
+        {
+            return Grant;
         }
     }
 
