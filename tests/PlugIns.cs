@@ -84,6 +84,26 @@ namespace TPU.Tests
         }
     }
 
+    /// <summary>
+    /// A list box with "two" selected and a 2x2 grid with cell (0, 1) "c" selected.
+    /// </summary>
+    public class DumpScreen : TpuWindowBase
+    {
+        public readonly TpuGrid Grid = new TpuGrid();
+
+        public DumpScreen()
+        {
+            TpuListBox list = new TpuListBox();
+            list.Items.AddRange(new[] { "one", "two" });
+            list.SelectedIndex = 1;
+            Grid.Items = new TpuGrid.TpuGridItems(2, 2);
+            Grid.Items[0, 1].Text = "c";
+            Grid.Row = 1;
+            Controls.Add(list);
+            Controls.Add(Grid);
+        }
+    }
+
     public class MenuUas : IMenuUas
     {
         public bool Grant;
