@@ -29,10 +29,7 @@ namespace TPU.Tests
         {
             using (Panel panel = new Panel(TwoScreens))
             {
-                List<string> seen = new List<string>();
-                panel.Automation.OnTpuKeyDown += delegate(TpuKeyEventArgs key) { seen.Add("down " + key); };
-                panel.Automation.OnTpuKeyChar += delegate(TpuKeyEventArgs key) { seen.Add("char " + key); };
-                panel.Automation.OnTpuKeyUp += delegate(TpuKeyEventArgs key) { seen.Add("up " + key); };
+                List<string> seen = panel.RecordKeys();
                 panel.Automation.OnWindowActivated += delegate(TpuWindowBase window) { seen.Add("activated " + window.Name); };
                 panel.Automation.TpuKey(new TpuKeyEventArgs(enumKeys.Down));
                 panel.Automation.TpuKey(new TpuKeyEventArgs(enumKeys.EnterOk));

@@ -47,6 +47,18 @@ namespace TPU.Tests
             return Frame.Controls.OfType<T>().First();
         }
 
+        /// <summary>
+        /// The keys automation listeners see from now on, as "down Key", "char Key" and "up Key".
+        /// </summary>
+        public System.Collections.Generic.List<string> RecordKeys()
+        {
+            System.Collections.Generic.List<string> seen = new System.Collections.Generic.List<string>();
+            Automation.OnTpuKeyDown += delegate(TpuKeyEventArgs key) { seen.Add("down " + key); };
+            Automation.OnTpuKeyChar += delegate(TpuKeyEventArgs key) { seen.Add("char " + key); };
+            Automation.OnTpuKeyUp += delegate(TpuKeyEventArgs key) { seen.Add("up " + key); };
+            return seen;
+        }
+
         public void Key(enumKeys key)
         {
             App.TpuKeyDown(new TpuKeyEventArgs(key));
