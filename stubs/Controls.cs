@@ -31,12 +31,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         #region member-variables
         protected ImageAttributes m_ImageAttributes = new ImageAttributes();
         protected Skin.Skin m_Skin = new Skin.Skin();
-        private bool m_Transparent;
         #endregion
 
         public TpuControlBase()
         {
-            SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor, true);
+            SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.ResizeRedraw, true);
         }
 
         #region properties
@@ -51,21 +50,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             set { base.DoubleBuffered = value; }
         }
 
-        /// <summary>
-        /// A transparent control shows its parent's background.
-        /// </summary>
-        public bool Transparent
-        {
-            get { return m_Transparent; }
-            set
-            {
-                m_Transparent = value;
-                if (value)
-                {
-                    BackColor = Color.Transparent;
-                }
-            }
-        }
+        public bool Transparent { get; set; }
 
         public virtual bool TpuCanFocus
         {

@@ -173,11 +173,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens
     /// </summary>
     public class TpuKeyboardHookupBase
     {
-        protected ITpuApplication m_Application;
-
         public virtual bool Initialize(ITpuApplication application, XmlNode node)
         {
-            m_Application = application;
             return true;
         }
 
