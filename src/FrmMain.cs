@@ -849,6 +849,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 TpuWindowBase newWindow = this.m_lstActivationQueue[0];
                 this.m_lstActivationQueue.Remove(newWindow);
                 ((ITpuApplication)this).TpuShow(newWindow);
+                return;
             }
             else if (-1 != this.m_lstScreens.IndexOf(tpuWindow) || null == this.m_TpuLastMainWindow || this.m_TpuLastMainWindow == tpuWindow)
             {

@@ -198,7 +198,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             {
                 base.BackColor = value;
                 // A new brush is made for every colour change so that DoDrawGraphics always fills
-                // with the current BackColor.
+                // with the current BackColor; the brush it replaces is disposed.
+                if (null != m_BackBrush)
+                {
+                    m_BackBrush.Dispose();
+                }
                 m_BackBrush = new SolidBrush(value);
             }
         }

@@ -100,6 +100,26 @@ namespace TPU.Tests
         }
 
         [Fact]
+        public void QueuedWindowIsNotOverriddenByTheLastMainWindow()
+        {
+            using (Panel panel = new Panel(TwoScreens))
+            {
+                TestScreen blocking = new TestScreen { Dismissable = false };
+                TestScreen queued = new TestScreen();
+                panel.App.ActivateScreen(0);
+                panel.App.TpuShow(blocking);
+                panel.App.TpuShow(queued);
+                Assert.Same(blocking, panel.App.ActiveScreen);
+
+                blocking.Dismissable = true;
+                panel.App.TpuFinishWindow(blocking);
+                Assert.Same(queued, panel.App.ActiveScreen);
+                panel.App.TpuFinishWindow(queued);
+                Assert.IsType<ScreenA>(panel.App.ActiveScreen);
+            }
+        }
+
+        [Fact]
         public void InternalWindowShowsInPlaceAndIsUnwoundWhenAnotherWindowActivates()
         {
             using (Panel panel = new Panel(TwoScreens))
