@@ -31,10 +31,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 			return result.AsReadOnly();
 		}
 
-		public override Stream GetResourceStream(string assemlby, Language language) {
+		public override Stream GetResourceStream(string assembly, Language language) {
 			// File name is assembly name, language ID and ".xml", e.g. "Foo" with "en" opens
 			// "Foo.en.xml".
-			return m_FileServices.Get(assemlby + "." + language.ID + ".xml");
+			return m_FileServices.Get(assembly + "." + language.ID + ".xml");
 		}
 
 		#endregion

@@ -51,7 +51,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         private List<TpuWindowBase> m_lstActivationQueue;
         protected List<TpuKeyboardHookupBase> m_lstKeyboardHookups;
         private List<Skin.Skin> m_lstSkins;
-        private int m_SceenSaveCount;
+        private int m_ScreenSaveCount;
         private int m_BackLight;
         private Hardware.PxTPU.Display m_Display;
         private bool bFilterKeyPress;
@@ -168,7 +168,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     if (m_Display != null)
                     {
                         m_BackLight = m_Display.GetBackLight();
-                        m_SceenSaveCount = _ScreenSaveDelay2;
+                        m_ScreenSaveCount = _ScreenSaveDelay2;
                     }
                     // Joystick movement counts as user interaction, so it wakes the display and
                     // restarts the countdown.
@@ -197,7 +197,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 // The display is dimmed once the counter has dropped below 1680 (1800 - 120), so
                 // this branch only runs when there is something to wake. It restores the backlight
                 // level that was saved when the display dimmed.
-                if (m_SceenSaveCount < _ScreenSaveDelay2 - _ScreenSaveDelay1)
+                if (m_ScreenSaveCount < _ScreenSaveDelay2 - _ScreenSaveDelay1)
                 {
                     Log.Msg(Log.Severity.DebugInfo, this.GetType().ToString() + "::TickUserInteraction(): Waking up");
                     if (m_Display != null)
@@ -209,7 +209,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 }
                 // Every user interaction restarts the countdown at 1800 ticks. With the one-second
                 // timer, the display dims 120 s after the last input and goes dark after 1800 s.
-                m_SceenSaveCount = _ScreenSaveDelay2;
+                m_ScreenSaveCount = _ScreenSaveDelay2;
             }
             catch (Exception ex)
             {
@@ -1785,7 +1785,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 // The counter counts down once per one-second tick from 1800. At 1680, which is
                 // 120 s after the last input, the display is dimmed. At 0, which is 1800 s after
                 // the last input, the backlight is switched off.
-                if (this.m_SceenSaveCount == 0)
+                if (this.m_ScreenSaveCount == 0)
                 {
                     Log.Msg(Log.Severity.DebugInfo, this.GetType().ToString() + "::timerScreenSave_Tick(): Sleeping");
                     if (m_Display != null)
@@ -1793,7 +1793,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                         m_Display.SetBackLight(0);
                     }
                 }
-                else if (this.m_SceenSaveCount == _ScreenSaveDelay2 - _ScreenSaveDelay1)
+                else if (this.m_ScreenSaveCount == _ScreenSaveDelay2 - _ScreenSaveDelay1)
                 {
                     Log.Msg(Log.Severity.DebugInfo, this.GetType().ToString() + "::timerScreenSave_Tick(): Dim");
                     ((ITpuApplication)this).ScreenSave = true;
@@ -1808,9 +1808,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 // The counter stops at -1, so the sleep branch at 0 runs once per idle period
                 // rather than on every tick. On a desktop platform the counter starts at 0, so it
                 // falls to -1 on the first tick and never dims.
-                if (m_SceenSaveCount >= 0)
+                if (m_ScreenSaveCount >= 0)
                 {
-                    --m_SceenSaveCount;
+                    --m_ScreenSaveCount;
                 }
             }
             catch (Exception ex)

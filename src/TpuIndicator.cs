@@ -20,7 +20,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         /// This value is used both as the timer interval in ms and as the width of the progress bar
         /// in pixels.
         /// </summary>
-        const int _WithProgress = 50;
+        const int _ProgressWidth = 50;
         const int _Spacing = 2;
         /// <summary>
         /// Counted in timer ticks, not seconds. With a 50 ms interval, 60 ticks is about 3 s before
@@ -119,7 +119,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             // out.
             m_DismissCount = DismissDelay;
             m_Timer = new System.Windows.Forms.Timer();
-            m_Timer.Interval = _WithProgress;
+            m_Timer.Interval = _ProgressWidth;
             m_Timer.Tick += new EventHandler(this.m_Timer_Tick);
             try
             {
@@ -246,8 +246,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 rcProgress = rc;
                 // The bar sits at the right end of the text area, 50 px wide. Each half gets a
                 // mirrored gradient to make a bevelled look.
-                rcProgress.X = rcProgress.Right - _WithProgress - _Spacing;
-                rcProgress.Width = _WithProgress;
+                rcProgress.X = rcProgress.Right - _ProgressWidth - _Spacing;
+                rcProgress.Width = _ProgressWidth;
                 rcProgress.Y += 1;
                 rcProgress.Height -= _Spacing + 1;
                 // Height is halved with a shift. The second half takes the remainder, so an odd
@@ -264,7 +264,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 
                 // Integer arithmetic: at 37%, 50*37/100 = 18 px. Min guards against the result
                 // going past the full width.
-                rcProgress.Width = Math.Min(_WithProgress, _WithProgress * m_Progress / 100);
+                rcProgress.Width = Math.Min(_ProgressWidth, _ProgressWidth * m_Progress / 100);
                 rcProgress.Height = rcProgress.Height >> 1;
                 Drawing.Drawing.GradientFill(gfx, rcProgress, Color.DarkGreen, Color.LightGreen, FillDirection.LeftToRight);
                 rcProgress.Y += rcProgress.Height;
@@ -276,15 +276,15 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 
                 m_StringFormat.Alignment = StringAlignment.Near;
                 rcProgress = rc;
-                rcProgress.X = rcProgress.Right - _WithProgress - _Spacing;
-                rcProgress.Width = _WithProgress;
+                rcProgress.X = rcProgress.Right - _ProgressWidth - _Spacing;
+                rcProgress.Width = _ProgressWidth;
                 rcProgress.Y += 1;
                 rcProgress.Height -= _Spacing + 1;
                 s = m_Progress.ToString() + "%";
                 gfx.DrawString(s, Font, GdiProxy.BlackBrush, rcProgress, m_StringFormatCenter);
                 // Narrows the text rectangle so the message does not overlap the bar. The 50 px is
                 // taken from the same rc that later receives the text.
-                rc.Width -= _WithProgress + _Spacing * 2;
+                rc.Width -= _ProgressWidth + _Spacing * 2;
             }
             gfx.DrawString(Text, Font, GdiProxy.BlackBrush, rc, m_StringFormat);
 
