@@ -605,7 +605,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     Log.Msg(Log.Severity.Error, "Error initializing Hardware (m_Hardware==null)");
                     return;
                 }
-                _hardware.Initialize((ITpuApplication)this);
+                _hardware.Initialize(this);
                 Log.Msg(Log.Severity.DebugInfo, "Initializing Hardware... done");
                 m_eventHardware.Set();
             }
@@ -848,7 +848,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             {
                 TpuWindowBase newWindow = this.m_lstActivationQueue[0];
                 this.m_lstActivationQueue.Remove(newWindow);
-                ((ITpuApplication)this).TpuShow(newWindow);
+                this.TpuShow(newWindow);
                 return;
             }
             else if (-1 != this.m_lstScreens.IndexOf(tpuWindow) || null == this.m_TpuLastMainWindow || this.m_TpuLastMainWindow == tpuWindow)
@@ -861,12 +861,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             // activate last non dismissable window
             if (this.m_TpuLastMainWindow != null)
             {
-                ((ITpuApplication)this).TpuShow(this.m_TpuLastMainWindow);
+                this.TpuShow(this.m_TpuLastMainWindow);
                 return;
             }
 
             // default to menu screen
-            ((ITpuApplication)this).TpuShow(this.m_ScreenMenu);
+            this.TpuShow(this.m_ScreenMenu);
         }
 
         System.Collections.IEnumerable ITpuApplication.DataObjects
@@ -1207,7 +1207,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     XmlElement xPreload = o;
                     // Preloads are only created on thread-pool threads and are not awaited.
                     // Startup continues while they load, and their results are discarded.
-                    ThreadPool.QueueUserWorkItem((WaitCallback)delegate
+                    ThreadPool.QueueUserWorkItem(delegate
                     {
                         try
                         {
@@ -1234,7 +1234,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 
                 // The ActiveSkin ref names the skin to use. If the node or attribute is missing,
                 // the exception skips the whole skin list and the default skin below is used.
-                string sSkin = ((XmlNode)((XmlNode)xDocument.SelectSingleNode("/TPU/Skins/ActiveSkin")).Attributes["ref"]).Value;
+                string sSkin = xDocument.SelectSingleNode("/TPU/Skins/ActiveSkin").Attributes["ref"].Value;
 
                 foreach (XmlNode oSkin in xDocument.SelectNodes("/TPU/Skins/Skin"))
                 {
@@ -1391,7 +1391,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 xMenuScreenNode = xDocument.SelectSingleNode("/TPU/MenuScreen");
                 // The menu screen gets the same geometry and skin as every other screen. It is
                 // initialized only after all screens exist, so it can see the full screen list.
-                this.m_ScreenMenu = (TpuWindowBase)this.m_AssemblyManager.CreateInstance(((XmlNode)xMenuScreenNode.Attributes["Type"]).Value);
+                this.m_ScreenMenu = (TpuWindowBase)this.m_AssemblyManager.CreateInstance(xMenuScreenNode.Attributes["Type"].Value);
                 this.m_ScreenMenu.Top = this.tpuWndTitleBar.Bottom;
                 this.m_ScreenMenu.Height = this.tpuShortcutBar.Top - this.tpuWndTitleBar.Bottom;
                 this.m_ScreenMenu.Left = 0;
@@ -1425,7 +1425,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     {
                         try
                         {
-                            sType = ((XmlNode)xScreenNode.Attributes["Type"]).Value;
+                            sType = xScreenNode.Attributes["Type"].Value;
                             Object oScreen = this.m_AssemblyManager.CreateInstance(sType);
                             TpuWindowBase screen = oScreen as TpuWindowBase;
                             if (screen != null)
@@ -1441,7 +1441,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                                 // built from the grant value to the screen.
                                 if ((xElement != null) && xElement.HasAttribute("ApplicationGrant"))
                                 {
-                                    string sGrant = ((XmlNode)xScreenNode.Attributes["ApplicationGrant"]).Value;
+                                    string sGrant = xScreenNode.Attributes["ApplicationGrant"].Value;
                                     ITpuAccessibility accessibility = this.m_AssemblyManager.CreateInstanceWithParameters("DRAVEVIO.Robotics.Paint.TPU.Screens.RobotBase.AccessibilityRestrictorUAS", new object[] { sGrant }) as ITpuAccessibility;
                                     if (accessibility != null)
                                     {
@@ -1461,7 +1461,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                                     xElement = xScreenNode as XmlElement;
                                     if ((xElement != null) && xElement.HasAttribute("BackupType"))
                                     {
-                                        sType = ((XmlNode)xScreenNode.Attributes["BackupType"]).Value;
+                                        sType = xScreenNode.Attributes["BackupType"].Value;
 
                                         oScreen = this.m_AssemblyManager.CreateInstance(sType);
                                         screen = oScreen as TpuWindowBase;
@@ -1564,7 +1564,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     {
                         if (xNode.HasAttribute("Type"))
                         {
-                            TpuKeyboardHookupBase oHookup = (TpuKeyboardHookupBase)this.m_AssemblyManager.CreateInstance(((XmlNode)xNode.Attributes["Type"]).Value);
+                            TpuKeyboardHookupBase oHookup = (TpuKeyboardHookupBase)this.m_AssemblyManager.CreateInstance(xNode.Attributes["Type"].Value);
                             // Only hookups whose Initialize returns true take part in key routing,
                             // in file order.
                             if (oHookup != null && oHookup.Initialize(this, xNode))
@@ -1602,7 +1602,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     {
                         if (xNode.HasAttribute("Type"))
                         {
-                            Object oStartup = this.m_AssemblyManager.CreateInstance(((XmlNode)xNode.Attributes["Type"]).Value);
+                            Object oStartup = this.m_AssemblyManager.CreateInstance(xNode.Attributes["Type"].Value);
                             // A startup entry may be a window, a plug-in or both. Each matching
                             // interface is initialized, but windows are not shown here.
                             TpuWindowBase window = oStartup as TpuWindowBase;
