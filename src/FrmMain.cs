@@ -1211,7 +1211,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     {
                         try
                         {
-                            object oPreload = this.m_DataManager.GetObject(xPreload.GetAttribute("Type"));
+                            this.m_DataManager.GetObject(xPreload.GetAttribute("Type"));
                         }
                         catch (Exception ex)
                         {
@@ -1738,12 +1738,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 {
                     // Shortcut use is counted per window name and shortcut ID, for example
                     // "ScreenA.3", and returned by GetKeyPressData.
-                    string _key = (window.Name + "." + value.ID);
-                    if (!_keypresses.ContainsKey(_key))
+                    string key = window.Name + "." + value.ID;
+                    if (!_keypresses.ContainsKey(key))
                     {
-                        _keypresses.Add(_key, 0);
+                        _keypresses.Add(key, 0);
                     }
-                    _keypresses[_key] = _keypresses[_key] + 1;
+                    _keypresses[key] = _keypresses[key] + 1;
                 }
                 catch (Exception ex)
                 {
@@ -2088,18 +2088,18 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             attrib.Value = control.Bounds.ToString();
             xCurrent.Attributes.Append(attrib);
 
-            TpuControlBase TpuControl = control as TpuControlBase;
-            if (TpuControl != null)
+            TpuControlBase tpuControl = control as TpuControlBase;
+            if (tpuControl != null)
             {
                 attrib = xDocument.CreateAttribute("TpuCanFocus");
-                attrib.Value = TpuControl.TpuCanFocus.ToString();
+                attrib.Value = tpuControl.TpuCanFocus.ToString();
                 xCurrent.Attributes.Append(attrib);
 
                 attrib = xDocument.CreateAttribute("TpuFocused");
-                attrib.Value = TpuControl.TpuFocused.ToString();
+                attrib.Value = tpuControl.TpuFocused.ToString();
                 xCurrent.Attributes.Append(attrib);
 
-                TpuListBox tpuListBox = TpuControl as TpuListBox;
+                TpuListBox tpuListBox = tpuControl as TpuListBox;
                 if (tpuListBox != null)
                 {
                     try
@@ -2114,7 +2114,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     }
                 }
 
-                TpuGrid tpuGrid = TpuControl as TpuGrid;
+                TpuGrid tpuGrid = tpuControl as TpuGrid;
                 if (tpuGrid != null)
                 {
                     try

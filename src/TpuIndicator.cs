@@ -294,14 +294,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             {
                 return;
             }
-            int Right = rcClient.Right;
-            int Bottom = rcClient.Bottom;
+            int right = rcClient.Right;
+            int bottom = rcClient.Bottom;
             // The icon is square, at most 20 px wide, and placed 2 px in from the bottom-right
             // corner.
             rcClient.Width = Math.Min(rcClient.Width, 20);
             rcClient.Height = rcClient.Width;
-            rcClient.X = Right - rcClient.Width - 2;
-            rcClient.Y = Bottom - rcClient.Height - 2;
+            rcClient.X = right - rcClient.Width - 2;
+            rcClient.Y = bottom - rcClient.Height - 2;
 
             switch (IndicatorType)
             {
