@@ -757,13 +757,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         /// <summary>
         /// Indexes past the end return false. Negative indexes are not checked here.
         /// </summary>
-        bool ITpuApplication.ActivateScreen(int Index)
+        bool ITpuApplication.ActivateScreen(int index)
         {
-            if (this.m_lstScreens.Count <= Index)
+            if (this.m_lstScreens.Count <= index)
             {
                 return false;
             }
-            return this.TpuActivateWindow((TpuWindowBase)this.m_lstScreens[Index]);
+            return this.TpuActivateWindow((TpuWindowBase)this.m_lstScreens[index]);
         }
 
         DRAVEVIO.Robotics.Paint.Resources.Resources ITpuApplication.LoadResources(object consumingObject)
